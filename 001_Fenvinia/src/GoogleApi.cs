@@ -1,4 +1,5 @@
 using Fenvinia.Objects;
+using Fenvinia.Properties;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;
@@ -27,7 +28,7 @@ namespace Fenvinia
 
       using (var client = new HttpClient())
       {
-        response = client.GetStringAsync(string.Format("http://ajax.googleapis.com/ajax/services/search/web?v=1.0&rsz=large&start=0&q=%22{0}%22", this.query)).Result;
+        response = client.GetStringAsync(string.Format(Settings.Default.GoogleApiUrl, this.query)).Result;
       }
       try 
       {

@@ -71,5 +71,14 @@ namespace Fenvinia.Properties {
                 return ((string)(this["YandexUrl"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://ajax.googleapis.com/ajax/services/search/web?v=1.0&rsz=large&start=0&q=%22{0}%22")]
+        public string GoogleApiUrl {
+            get {
+                return ((string)(this["GoogleApiUrl"]));
+            }
+        }
     }
 }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Fenvinia.Entities;
 using Fenvinia.Enums;
 using Fenvinia.Interfaces;
+using Fenvinia.Objects;
 using Fenvinia.Utils;
 
 namespace Fenvinia.Services
@@ -119,6 +120,7 @@ namespace Fenvinia.Services
             // zero source shingles the result is NaN (0.0 / 0).
             sourceDocument.Result.PlagiarismPercentage = ((double)checkedShinglesCount / sourceDocument.Shingles.Count) * 100;
             sourceDocument.IsChecked = true;
+            DocumentChecked?.Invoke(this, new CheckFinishedEventArgs(false));
         }
     }
 }

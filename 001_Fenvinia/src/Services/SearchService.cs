@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Fenvinia.Interfaces;
+using Fenvinia.Objects;
 using Fenvinia.Entities;
 using Fenvinia.Utils;
 using Fenvinia.Enums;

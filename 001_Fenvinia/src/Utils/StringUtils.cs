@@ -57,7 +57,7 @@ namespace Fenvinia.Utils
                     var shingle = new Shingle();
                     if (isSource)
                     {
-                        int startPosition = string.Join(" ", words.Take(i)).Length;
+                        int startPosition = i == 0 ? 0 : string.Join(" ", words.Take(i)).Length + 1;
                         int endPosition = shingleText.Length;
                         shingle.PositionStart = startPosition;
                         shingle.PositionEnd = startPosition + endPosition;

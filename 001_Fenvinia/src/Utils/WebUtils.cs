@@ -100,7 +100,7 @@ namespace Fenvinia.Utils
         /// If the agent file cannot be read, or any other error occurs, a fixed user agent string
         /// is returned.
         /// </summary>
-        private static string GetRandomUA()
+        internal static string GetRandomUA()
         {
             try
             {

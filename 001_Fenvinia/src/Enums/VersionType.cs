@@ -1,0 +1,7 @@
+namespace Fenvinia.Enums
+{
+    public enum VersionType
+    {
+        DEMO, PERSONAL
+    }
+}
