@@ -31,6 +31,7 @@ using Fenvinia;
 using Fenvinia.Enums;
 using Fenvinia.Entities;
 using Fenvinia.Interfaces;
+using Fenvinia.Objects;
 using Fenvinia.Services;
 using Fenvinia.Utils;
 
@@ -925,6 +926,8 @@ namespace PlagiarismFinder
         {
             var doc = o as Document;
             await this.MarkDuplicates(doc);
+            var browser = this.currentTab == FinderType.MultipleText ? WbMultiple : WbOneAnother;
+            browser.ExecuteOnOwningThread(() => browser.NavigateToString(doc.HtmlContent));
             if (Settings.Default.IsAutosaveReports)
             {
                 await SaveReport(doc, Settings.Default.AutosaveReportFolder);
