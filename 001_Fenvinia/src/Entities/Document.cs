@@ -89,7 +89,6 @@ namespace Fenvinia.Entities
             {
                 return GetWords()
                     .Select(w => StringUtils.ReplaceAllNonAlphabeticalChars(w).ToLower())
-                    .Where(w => w.Length > 0)
                     .GroupBy(w => w)
                     .Select(g => new KeyValuePair<string, int>(g.Key, g.Count()))
                     .OrderByDescending(p => p.Value)
@@ -99,9 +98,15 @@ namespace Fenvinia.Entities
             }
         }
 
+        /// <summary>
+        /// The whitespace-separated tokens that hold a letter or a digit.
+        /// </summary>
         private string[] GetWords()
         {
-            return (Content ?? string.Empty).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            return (Content ?? string.Empty)
+                .Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+                .Where(w => w.Any(Char.IsLetterOrDigit))
+                .ToArray();
         }
     }
 }
