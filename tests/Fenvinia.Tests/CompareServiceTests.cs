@@ -43,7 +43,9 @@ namespace Fenvinia.Tests
             source.DocumentChecked += (o, e) => checkedSender = o;
 
             var service = new CompareService(source, Targets(), Criteria(), FinderType.TwoTexts);
+            bool? withErrors = null;
             service.ProgressChanged += (o, p) => { lock (progress) progress.Add(((UpdateProgressEventArgs)p).progress); };
+            service.DocumentChecked += (o, e) => withErrors = ((CheckFinishedEventArgs)e).IsWithErrors;
             await service.RunAsync();
 
             var matched = source.Shingles.Where(s => s.Result != null).ToList();
@@ -53,6 +55,7 @@ namespace Fenvinia.Tests
             Assert.Equal(100, progress.Last());
             Assert.True(source.IsChecked);
             Assert.Same(source, checkedSender);
+            Assert.False(withErrors);
         }
 
         [Fact]
