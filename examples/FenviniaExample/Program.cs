@@ -20,6 +20,9 @@ namespace FenviniaExample
     {
         public static async Task<int> Main(string[] args)
         {
+            // The .rtf reader creates a RichTextBox, which would install a Windows Forms context on this
+            // thread; no message loop runs here, so the continuation of an await would never run.
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
             var criteria = new PlagiarismSearchCriteria { ShingleLength = 7, TargetsLimit = 10 };
 
             if (args.Length >= 3 && args[0] == "compare")
