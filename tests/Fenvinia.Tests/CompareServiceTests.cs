@@ -24,7 +24,7 @@ namespace Fenvinia.Tests
         {
             return new ObservableCollection<Document>
             {
-                new Document("copied.txt", "/docs/copied.txt", "Somebody wrote that " + Copied + " long ago.", DocumentType.FileFromDisk),
+                new Document("Clipboard", "Somebody wrote that " + Copied + " long ago.", DocumentType.Text),
                 new Document("other.txt", "/docs/other.txt", "Nothing in this text is shared with the source at all.", DocumentType.FileFromDisk)
             };
         }
@@ -50,7 +50,7 @@ namespace Fenvinia.Tests
 
             var matched = source.Shingles.Where(s => s.Result != null).ToList();
             Assert.Equal(6, matched.Count);
-            Assert.All(matched, s => Assert.Equal("/docs/copied.txt", Assert.Single(s.Result).TargetEntityFullPath));
+            Assert.All(matched, s => Assert.Equal("Clipboard", Assert.Single(s.Result).TargetEntityFullPath));
             Assert.Equal(100.0 * 6 / source.Shingles.Count, source.Result.PlagiarismPercentage, 6);
             Assert.Equal(100, progress.Last());
             Assert.True(source.IsChecked);

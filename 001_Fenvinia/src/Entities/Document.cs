@@ -25,6 +25,7 @@ namespace Fenvinia.Entities
         public Document()
         {
             Result = new ScanResult();
+            Shingles = new List<Shingle>();
         }
 
         public Document(string name, string path, string content, DocumentType type) : this()
@@ -35,7 +36,7 @@ namespace Fenvinia.Entities
             Type = type;
         }
 
-        public Document(string name, string content, DocumentType type) : this(name, null, content, type)
+        public Document(string name, string content, DocumentType type) : this(name, name, content, type)
         {
         }
 
