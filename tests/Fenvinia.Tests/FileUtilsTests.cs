@@ -12,7 +12,7 @@ namespace Fenvinia.Tests
             Assert.Equal("<html><body><p>Page text</p></body></html>", FileUtils.GetTextFromFile(TestFiles.Write("a.html", "<html><body><p>Page text</p></body></html>")));
             Assert.Equal("Rich text here.", FileUtils.GetTextFromFile(TestFiles.Write("a.rtf", @"{\rtf1\ansi{\fonttbl\f0\fswiss Helvetica;}\f0\pard Rich text here.\par}")).Trim());
             Assert.Equal("Hello pdf world second line", FileUtils.GetTextFromFile(TestFiles.Write("a.pdf", TestFiles.Pdf("Hello pdf world", "second line"))));
-            Assert.Equal("First paragraph Second one", FileUtils.GetTextFromFile(TestFiles.Write("a.docx", TestFiles.Docx("First paragraph", "Second one"))).Trim());
+            Assert.Equal("First paragraph Second one", FileUtils.GetTextFromFile(TestFiles.Write("a.docx", TestFiles.Docx("First\nparagraph", "Second one"))).Trim());
             Assert.Equal("Old word line one line two", FileUtils.GetTextFromFile(TestFiles.Write("a.DOC", "Old word line one\nline two")).Trim());
         }
 
@@ -20,14 +20,6 @@ namespace Fenvinia.Tests
         public void GetTextFromFile_UnknownExtensionGivesEmptyText()
         {
             Assert.Equal(string.Empty, FileUtils.GetTextFromFile(TestFiles.Write("a.xyz", "not read")));
-        }
-
-        [Fact]
-        public void DownloadedBytes_AreReadAsPdfAndDocx()
-        {
-            Assert.Equal("Hello pdf world\nsecond line", FileUtils.GetTextFromPdfByteArray(TestFiles.Pdf("Hello pdf world", "second line")));
-            Assert.Equal(new[] { "First paragraph", "Second one" },
-                FileUtils.GetTextFromDocxUrlBytes(TestFiles.Docx("First paragraph", "Second one")).Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }

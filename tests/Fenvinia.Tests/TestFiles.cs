@@ -30,7 +30,7 @@ namespace Fenvinia.Tests
             var xml = new StringBuilder("<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"><w:body>");
             foreach (var p in paragraphs)
             {
-                xml.Append("<w:p><w:r><w:t>").Append(p).Append("</w:t></w:r></w:p>");
+                xml.Append("<w:p><w:r><w:t>").Append(p.Replace("\n", "</w:t><w:br/><w:t>")).Append("</w:t></w:r></w:p>");
             }
             xml.Append("</w:body></w:document>");
 

@@ -1,6 +1,5 @@
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 
@@ -8,7 +7,7 @@ namespace Fenvinia.Utils
 {
     /// <summary>
     /// Reads the text of a Word 2007+ (.docx) document: the body of word/document.xml, one line per
-    /// paragraph.
+    /// paragraph, with a line break where the paragraph has one.
     /// </summary>
     public class DocxToText
     {
@@ -31,14 +30,8 @@ namespace Fenvinia.Utils
         {
             using (var archive = new ZipArchive(stream ?? File.OpenRead(path), ZipArchiveMode.Read))
             {
-                var entry = archive.GetEntry("word/document.xml");
-                if (entry == null)
-                {
-                    throw new InvalidDataException("The file is not a Word document: word/document.xml is missing.");
-                }
-
                 XDocument xml;
-                using (var entryStream = entry.Open())
+                using (var entryStream = archive.GetEntry("word/document.xml").Open())
                 {
                     xml = XDocument.Load(entryStream);
                 }
@@ -46,9 +39,20 @@ namespace Fenvinia.Utils
                 var text = new StringBuilder();
                 foreach (var paragraph in xml.Descendants(W + "body").Descendants(W + "p"))
                 {
-                    foreach (var node in paragraph.Descendants().Where(n => n.Name == W + "t" || n.Name == W + "tab"))
+                    foreach (var node in paragraph.Descendants())
                     {
-                        text.Append(node.Name == W + "t" ? node.Value : "\t");
+                        if (node.Name == W + "t")
+                        {
+                            text.Append(node.Value);
+                        }
+                        else if (node.Name == W + "tab")
+                        {
+                            text.Append("\t");
+                        }
+                        else if (node.Name == W + "br" || node.Name == W + "cr")
+                        {
+                            text.AppendLine();
+                        }
                     }
                     text.AppendLine();
                 }
