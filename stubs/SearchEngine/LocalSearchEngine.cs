@@ -17,8 +17,6 @@ namespace SearchEngine
 {
     public class LocalSearchEngine : IDisposable
     {
-        private const int SnippetMargin = 60;
-
         private readonly string pagesFolder;
         private readonly HttpListener listener = new HttpListener();
         private string address;
@@ -83,16 +81,16 @@ namespace SearchEngine
                 switch (engine)
                 {
                     case "bing":
-                        Write(response, "text/html", Html("<ol id=\"b_results\">", hits, "<li class=\"b_algo\"><h2><a href=\"{0}\">{1}</a></h2><p>{2}</p></li>", "</ol>"));
+                        Write(response, "text/html", Html("<ol id=\"b_results\">", hits, "<li><h2><a href=\"{0}\"></a></h2></li>", "</ol>"));
                         break;
                     case "ask":
-                        Write(response, "text/html", Html("<div class=\"results\">", hits, "<div id=\"lindm\"><a class=\"url txt_lg\" href=\"{0}\">{1}</a><p class=\"abstract txt3\">{2}</p></div>", "</div>"));
+                        Write(response, "text/html", Html("<div>", hits, "<div id=\"lindm\"><a class=\"url txt_lg\" href=\"{0}\"></a></div>", "</div>"));
                         break;
                     case "yahoo":
-                        Write(response, "text/html", Html("<div id=\"web\"><ol>", hits, "<li><h3><a href=\"{0}\">{1}</a></h3><p>{2}</p></li>", "</ol></div>"));
+                        Write(response, "text/html", Html("<div id=\"web\"><ol>", hits, "<li><h3><a href=\"{0}\"></a></h3></li>", "</ol></div>"));
                         break;
                     case "yandex":
-                        Write(response, "text/html", Html("<ul class=\"serp-list\">", hits, "<li class=\"serp-item\"><h2><a class=\"link organic__url\" href=\"{0}\">{1}</a></h2><div class=\"text-container\">{2}</div></li>", "</ul>"));
+                        Write(response, "text/html", Html("<ul>", hits, "<li class=\"serp-item\"><h2><a href=\"{0}\"></a></h2></li>", "</ul>"));
                         break;
                     case "google":
                         Write(response, "application/json", GoogleJson(hits));
@@ -125,13 +123,13 @@ namespace SearchEngine
         }
 
         /// <summary>
-        /// Pages whose text holds the phrase (surrounding quotes dropped, case ignored), each with its
-        /// address and a snippet of its text around the match.
+        /// The addresses of the pages whose text holds the phrase (surrounding quotes dropped, case
+        /// ignored).
         /// </summary>
-        private List<Hit> Search(string phrase)
+        private List<string> Search(string phrase)
         {
             phrase = Collapse(phrase.Trim().Trim('"'));
-            var hits = new List<Hit>();
+            var hits = new List<string>();
             if (phrase.Length == 0)
             {
                 return hits;
@@ -146,20 +144,10 @@ namespace SearchEngine
                 }
 
                 var text = PageText(File.ReadAllText(file), extension != ".txt");
-                int at = text.IndexOf(phrase, StringComparison.OrdinalIgnoreCase);
-                if (at < 0)
+                if (text.IndexOf(phrase, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    continue;
+                    hits.Add(address + "pages/" + Uri.EscapeDataString(Path.GetFileName(file)));
                 }
-
-                int start = Math.Max(0, at - SnippetMargin);
-                int end = Math.Min(text.Length, at + phrase.Length + SnippetMargin);
-                hits.Add(new Hit
-                {
-                    Url = address + "pages/" + Uri.EscapeDataString(Path.GetFileName(file)),
-                    Title = Path.GetFileNameWithoutExtension(file),
-                    Snippet = text.Substring(start, end - start)
-                });
             }
             return hits;
         }
@@ -179,29 +167,20 @@ namespace SearchEngine
             return Regex.Replace(text, @"\s+", " ").Trim();
         }
 
-        private static string Html(string open, List<Hit> hits, string item, string close)
+        private static string Html(string open, List<string> hits, string item, string close)
         {
             var html = new StringBuilder("<html><body>").Append(open);
             foreach (var hit in hits)
             {
-                html.AppendFormat(item, WebUtility.HtmlEncode(hit.Url), WebUtility.HtmlEncode(hit.Title), WebUtility.HtmlEncode(hit.Snippet));
+                html.AppendFormat(item, WebUtility.HtmlEncode(hit));
             }
             return html.Append(close).Append("</body></html>").ToString();
         }
 
-        private static string GoogleJson(List<Hit> hits)
+        private static string GoogleJson(List<string> hits)
         {
-            var results = hits.Select(hit => new
-            {
-                GsearchResultClass = "GwebSearch",
-                unescapedUrl = hit.Url,
-                url = hit.Url,
-                visibleUrl = new Uri(hit.Url).Authority,
-                title = hit.Title,
-                titleNoFormatting = hit.Title,
-                content = hit.Snippet
-            });
-            return JsonConvert.SerializeObject(new { responseData = new { results = results }, responseDetails = (object)null, responseStatus = 200 });
+            var results = hits.Select(hit => new { unescapedUrl = hit });
+            return JsonConvert.SerializeObject(new { responseData = new { results = results } });
         }
 
         private static void Write(HttpListenerResponse response, string contentType, string body)
@@ -214,13 +193,6 @@ namespace SearchEngine
             response.ContentType = contentType;
             response.ContentLength64 = body.Length;
             response.OutputStream.Write(body, 0, body.Length);
-        }
-
-        private class Hit
-        {
-            public string Url;
-            public string Title;
-            public string Snippet;
         }
     }
 }
