@@ -1,5 +1,5 @@
 // Stand-in for the client of the vendor's licensing web service, which cannot be had here. It
-// always refuses: every call answers with no answer (null), as an unreachable server would.
+// always refuses, by giving no answer (null) to every call.
 using System.Threading.Tasks;
 
 namespace PlagiarismFinder.LicensingServiceReference

@@ -53,8 +53,8 @@ namespace Fenvinia.Entities
                     continue;
                 }
 
-                // As in BingSearchProcessor: a redirect wrapping the real address is cut down to
-                // the last "http" and its "/RK=0" suffix.
+                // A redirect wrapping the real address is cut down to the last "http" and unescaped,
+                // a link without "http" gets "http://", and a "/RK=0" suffix is cut off.
                 string parsedUrl = link.Contains("http") ? Uri.UnescapeDataString(link.Substring(link.LastIndexOf("http"))) : "http://" + link;
                 if (parsedUrl.Contains("/RK=0"))
                 {
