@@ -325,10 +325,10 @@ namespace PlagiarismFinder
                     {
                         controller.SetProgress(e.ProgressPercentage / 100.0);
                     };
-                    string lastVersion = WebUtils.GetTextFromUrl("http://vendor.example/licenses/checknewversion.ashx");
+                    string lastVersion = WebUtils.GetTextFromUrl("https://vendor.example/licenses/checknewversion.ashx");
                     if (File.Exists(Path.GetTempPath() + exe.Name))
                         exeName = String.Format("{0}_v{1}{2}{3}", Path.GetFileNameWithoutExtension(exe.Name), lastVersion, Path.GetFileNameWithoutExtension(Path.GetTempFileName()), Path.GetExtension(exe.Name));
-                    await client.DownloadFileTaskAsync(new Uri("http://vendor.example/downloads/" + exe.Name), Path.GetTempPath() + exeName);
+                    await client.DownloadFileTaskAsync(new Uri("https://vendor.example/downloads/" + exe.Name), Path.GetTempPath() + exeName);
                     using (Process proc = new Process())
                     {
                         proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -551,6 +551,8 @@ namespace PlagiarismFinder
             catch (Exception e)
             {
                 await ShowMessage(string.Format("Error opening file {0}", fileName), dialogStyle: MessageDialogStyle.Affirmative);
+                await controller.CloseAsync();
+                return;
             }
             text = StringUtils.PrepareText(text);
             var doc = new Document(System.IO.Path.GetFileName(fileName), fileName, text, Fenvinia.Enums.DocumentType.FileFromDisk);
@@ -648,35 +650,15 @@ namespace PlagiarismFinder
             var controller = (await this.ShowProgressAsync("Please wait...", "Opening webpage " + url));
             controller.SetCancelable(false);
 
-            var host = new Uri(url).Host;
-            HttpRequestParser parser = new HttpRequestParser(url);
-
-            if (this.currentTab == FinderType.MultipleText)
+            try
             {
-                if (this.multipleDocuments == null)
-                    this.multipleDocuments = new ObservableCollection<Document>();
+                var host = new Uri(url).Host;
+                HttpRequestParser parser = new HttpRequestParser(url);
 
-                await System.Threading.Tasks.Task.Run(() =>
+                if (this.currentTab == FinderType.MultipleText)
                 {
-                    var text = StringUtils.PrepareText(parser.GetWebPageContent());
-
-                    base.Dispatcher.Invoke(new Action(() =>
-                    {
-                        this.multipleDocuments.Add(new Document(host, text, DocumentType.WWWText));
-                    }));
-
-                    liFlyoutDocumentsList.ExecuteOnOwningThread(() =>
-                    {
-                        liFlyoutDocumentsList.SelectedIndex = liFlyoutDocumentsList.Items.Count - 1;
-                    });
-                });
-            }
-            else if (this.currentTab == FinderType.TwoTexts)
-            {
-                if (isMultiple)
-                {
-                    if (this.targetDocuments == null)
-                        this.targetDocuments = new ObservableCollection<Document>();
+                    if (this.multipleDocuments == null)
+                        this.multipleDocuments = new ObservableCollection<Document>();
 
                     await System.Threading.Tasks.Task.Run(() =>
                     {
@@ -684,7 +666,7 @@ namespace PlagiarismFinder
 
                         base.Dispatcher.Invoke(new Action(() =>
                         {
-                            this.targetDocuments.Add(new Document(host, text, DocumentType.WWWText));
+                            this.multipleDocuments.Add(new Document(host, text, DocumentType.WWWText));
                         }));
 
                         liFlyoutDocumentsList.ExecuteOnOwningThread(() =>
@@ -693,18 +675,45 @@ namespace PlagiarismFinder
                         });
                     });
                 }
-                else
+                else if (this.currentTab == FinderType.TwoTexts)
                 {
-                    await System.Threading.Tasks.Task.Run(() =>
+                    if (isMultiple)
+                    {
+                        if (this.targetDocuments == null)
+                            this.targetDocuments = new ObservableCollection<Document>();
+
+                        await System.Threading.Tasks.Task.Run(() =>
                         {
                             var text = StringUtils.PrepareText(parser.GetWebPageContent());
-                            this.sourceDocument = new Document(host, text, DocumentType.WWWText);
-                            this.sourceDocument.DocumentChecked += OnDocumentChecked;
-                        });
-                }
-            }
 
-            OnPropertyChanged("currentDocument");
+                            base.Dispatcher.Invoke(new Action(() =>
+                            {
+                                this.targetDocuments.Add(new Document(host, text, DocumentType.WWWText));
+                            }));
+
+                            liFlyoutDocumentsList.ExecuteOnOwningThread(() =>
+                            {
+                                liFlyoutDocumentsList.SelectedIndex = liFlyoutDocumentsList.Items.Count - 1;
+                            });
+                        });
+                    }
+                    else
+                    {
+                        await System.Threading.Tasks.Task.Run(() =>
+                            {
+                                var text = StringUtils.PrepareText(parser.GetWebPageContent());
+                                this.sourceDocument = new Document(host, text, DocumentType.WWWText);
+                                this.sourceDocument.DocumentChecked += OnDocumentChecked;
+                            });
+                    }
+                }
+
+                OnPropertyChanged("currentDocument");
+            }
+            catch (Exception)
+            {
+                await ShowMessage(string.Format("Error opening webpage {0}", url), dialogStyle: MessageDialogStyle.Affirmative);
+            }
 
             await controller.CloseAsync();
         }
@@ -723,7 +732,7 @@ namespace PlagiarismFinder
         private async void btnStart_Click(object sender, RoutedEventArgs e)
         {
             cancellationTokenSource = new CancellationTokenSource();
-            if (multipleDocuments.Count == 0 && targetDocuments.Count == 0)
+            if (multipleDocuments.Count == 0 && targetDocuments.Count == 0 || currentTab == FinderType.TwoTexts && sourceDocument == null)
             {
                 await this.ShowMessage("Please select source text to scan.", dialogStyle: MessageDialogStyle.Affirmative);
                 btnStart.IsChecked = false;
@@ -952,7 +961,7 @@ namespace PlagiarismFinder
         {
             string docContent = d.Content;
             Console.WriteLine("{0} - Generate marked result for doc: \"{1}\"", MethodBase.GetCurrentMethod().Name, d.Name);
-            Stopwatch sw = new Stopwatch();
+            Stopwatch sw = Stopwatch.StartNew();
             var urlsWithNumbers = GetUrlsWithNumbers(d);
             List<Shingle> shingles = d.Shingles.Where(z => z.Result != null && z.Result.Count > 0).ToList();
             bool istag = false;
@@ -1002,11 +1011,11 @@ namespace PlagiarismFinder
                 if (prevElementEndPos > curElementStartPos && Enumerable.SequenceEqual(prevElementResults, curElementResults) 
                     && !Enumerable.SequenceEqual(nextElementResults, curElementResults))
                 {
-                    docContent = docContent.Replace(shingles[i + 1].OriginalText,
+                    docContent = docContent.Replace((curElementEndPos < nextElementStartPos) ? shingles[i].OriginalText : shingles[i + 1].OriginalText,
                                                     String.Format("{0}</span>{1}",
                                                             (curElementEndPos < nextElementStartPos)? shingles[i].OriginalText: String.Empty,
                                                             (curElementEndPos < nextElementStartPos) ? String.Empty : shingles[i + 1].OriginalText));
-                    //ends tag at the place of next element
+                    //ends tag after the current element, or at the place of the next element where the two overlap
                     istag = false;
                     continue;
                 }
@@ -1171,10 +1180,12 @@ namespace PlagiarismFinder
                         dlg.DefaultExt = ".html";
                         dlg.Filter = "HTML document (.html)|*.html";
 
-                        var result = dlg.ShowDialog();
+                        var result = Dispatcher.Invoke(() => dlg.ShowDialog());
 
                         if (result == true)
                             path = dlg.FileName;
+                        else
+                            return;
 
                     }
                     else
@@ -1184,7 +1195,7 @@ namespace PlagiarismFinder
                 }
                 catch (Exception e)
                 {
-
+                    Dispatcher.InvokeAsync(() => ShowMessage(string.Format("Error saving report: {0}", e.Message), dialogStyle: MessageDialogStyle.Affirmative));
                 }
             });
         }
@@ -1257,9 +1268,11 @@ namespace PlagiarismFinder
             if (check.Equals(RegistryUtils.GetCurrentVersion()))
                 return false;
 
-            int available = Convert.ToInt32((check).Replace(".", String.Empty));
+            Version available;
+            if (!Version.TryParse(check, out available))
+                return false;
 
-            if (Convert.ToInt32((RegistryUtils.GetCurrentVersion()).Replace(".", String.Empty)) >= available)
+            if (Version.Parse(RegistryUtils.GetCurrentVersion()) >= available)
                 return false;
             return true;
         }
@@ -1267,7 +1280,7 @@ namespace PlagiarismFinder
 
         private string GetNewVersion()
         {
-            return WebUtils.GetTextFromUrl("http://vendor.example/licenses/checknewversion.ashx");
+            return WebUtils.GetTextFromUrl("https://vendor.example/licenses/checknewversion.ashx");
         }
 
         private async void btnSupport_Click(object sender, RoutedEventArgs e)
