@@ -126,10 +126,13 @@ namespace Fenvinia
           try
           {
             var url = ((UpdateUrlsEventArgs)p).url;
-            if (urlCollection.Contains(url))
-              return;
+            lock (l)
+            {
+              if (urlCollection.Contains(url))
+                return;
 
-            urlCollection.Add(url);
+              urlCollection.Add(url);
+            }
           }
           catch (Exception)
           {
@@ -258,24 +261,29 @@ namespace Fenvinia
       op.CancellationToken = cancellationToken;
       op.MaxDegreeOfParallelism = Environment.ProcessorCount;
 
-      foreach (ISearchProcessor processor in this.searchEngines)
+      // Marking and the all-finished check are one step under the lock, so when engines finish
+      // at the same time only the last of them merges.
+      lock (l)
       {
-
-        cancellationToken.ThrowIfCancellationRequested();
-
-        // Processors are matched by type, so two processors of the same engine type would both be
-        // marked finished.
-        if (processor.GetType().Equals(sender.GetType()))
+        foreach (ISearchProcessor processor in this.searchEngines)
         {
-          processor.IsSearchFinished = true;
 
-          processor.ResultShinglesCollection = resultShinglesCollection;
+          cancellationToken.ThrowIfCancellationRequested();
+
+          // Processors are matched by type, so two processors of the same engine type would both be
+          // marked finished.
+          if (processor.GetType().Equals(sender.GetType()))
+          {
+            processor.IsSearchFinished = true;
+
+            processor.ResultShinglesCollection = resultShinglesCollection;
+          }
+
         }
 
+        if (this.searchEngines.Any(z => !z.IsSearchFinished))
+          return;
       }
-
-      if (this.searchEngines.Any(z => !z.IsSearchFinished))
-        return;
 
       informProgress(100);
 
@@ -298,7 +306,7 @@ namespace Fenvinia
               shingle.Result.AddRange(res);
             }
           }
-          catch
+          catch (Exception e) when (!(e is OperationCanceledException))
           {
           }
         }

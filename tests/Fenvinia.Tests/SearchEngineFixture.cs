@@ -30,6 +30,7 @@ namespace Fenvinia.Tests
             File.WriteAllText(Path.Combine(folder, "mirror-b.txt"), Mirrored);
             File.WriteAllBytes(Path.Combine(folder, "report.pdf"), TestFiles.Pdf("Annual report", "of the harbour"));
             File.WriteAllBytes(Path.Combine(folder, "letter.docx"), TestFiles.Docx("Dear reader", "the harbour is open"));
+            File.WriteAllText(Path.Combine(folder, "minutes.doc"), "Minutes of the meeting\nthe harbour is closed");
 
             var port = FreePort();
             engine = new LocalSearchEngine(folder);

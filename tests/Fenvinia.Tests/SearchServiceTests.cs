@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Fenvinia.Entities;
@@ -102,6 +103,16 @@ namespace Fenvinia.Tests
             Assert.Equal("Annual report\nof the harbour", WebUtils.GetTextFromUrl(engine.Address + "pages/report.pdf"));
             Assert.Equal(new[] { "Dear reader", "the harbour is open" },
                 WebUtils.GetTextFromUrl(engine.Address + "pages/letter.docx").Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
+        public void GetTextFromUrl_ReadsADocAddressAndLeavesNoTemporaryFile()
+        {
+            var before = Directory.GetFiles(Path.GetTempPath(), "*.tmp");
+
+            Assert.Equal(new[] { "Minutes of the meeting", "the harbour is closed" },
+                WebUtils.GetTextFromUrl(engine.Address + "pages/minutes.doc").Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries));
+            Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "*.tmp").Except(before));
         }
 
         [Fact]

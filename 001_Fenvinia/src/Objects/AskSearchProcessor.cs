@@ -169,23 +169,26 @@ namespace Fenvinia.Objects
                                     string pageContent = "";
                                     // The static lock makes full-page downloads run one at a time
                                     // across all threads. The same lock also guards the progress
-                                    // event.
+                                    // event and the result list below.
                                     lock (lockobj)
                                     {
                                         HttpRequestParser pageRequest = new HttpRequestParser(url);
                                         pageContent = pageRequest.GetWebPageContent();
                                     }
 
-                                    // return shingles array
-                                    if (ResultShinglesCollection == null)
-                                        ResultShinglesCollection = new List<ShingleScanResult>();
+                                    lock (lockobj)
+                                    {
+                                        // return shingles array
+                                        if (ResultShinglesCollection == null)
+                                            ResultShinglesCollection = new List<ShingleScanResult>();
 
-                                    // Every fragment of the downloaded page is tagged with its
-                                    // source URL and host for later comparison.
-                                    List<ShingleScanResult> arr = StringUtils.GetFragmentsFromString(pageContent, criteria.ShingleLength).Select(z => new ShingleScanResult() { TargetEntityFullPath = url, TargetEntityName = host, TargetShingle = z, Type = TargetType.WebPage }).ToList();
+                                        // Every fragment of the downloaded page is tagged with its
+                                        // source URL and host for later comparison.
+                                        List<ShingleScanResult> arr = StringUtils.GetFragmentsFromString(pageContent, criteria.ShingleLength).Select(z => new ShingleScanResult() { TargetEntityFullPath = url, TargetEntityName = host, TargetShingle = z, Type = TargetType.WebPage }).ToList();
 
-                                    if (arr != null)
-                                        ResultShinglesCollection.AddRange(arr);
+                                        if (arr != null)
+                                            ResultShinglesCollection.AddRange(arr);
+                                    }
                                 }
                             }
                             catch (Exception) { return; }

@@ -135,7 +135,7 @@ namespace Fenvinia.Objects
       if (htmlDocument.DocumentNode == null)
         return;
 
-      HtmlNodeCollection parentNodes = htmlDocument.DocumentNode.SelectNodes(@"//ol[@id='b_results']");
+      HtmlNodeCollection parentNodes = htmlDocument.DocumentNode.SelectNodes(@"//ol[@id='b_results']/li");
 
       if (parentNodes != null)
       {
@@ -145,7 +145,7 @@ namespace Fenvinia.Objects
 
         try
         {
-          // Each ordered-list result container found on the page is handled as a separate unit.
+          // Each result item of the ordered list is handled as a separate unit.
           Parallel.ForEach(parentNodes, po, (node, state) =>
           {
 
@@ -219,23 +219,26 @@ namespace Fenvinia.Objects
                   content = p.GetWebPageContent();
                 }
 
-                // Several worker threads add to this list without holding the lock.
-                if (this.ResultShinglesCollection == null)
-                  this.ResultShinglesCollection = new List<ShingleScanResult>();
-
-                var shingleCollection = content.GetFragmentsFromString(criteria.ShingleLength, false).Select(s => new ShingleScanResult()
+                // Several worker threads add to this list, so they take the lock.
+                lock (lockobj)
                 {
-                  TargetEntityFullPath = url,
-                  TargetEntityName = host,
-                  TargetShingle = s,
+                  if (this.ResultShinglesCollection == null)
+                    this.ResultShinglesCollection = new List<ShingleScanResult>();
 
-                  Type = TargetType.WebPage
-                }).ToList();
+                  var shingleCollection = content.GetFragmentsFromString(criteria.ShingleLength, false).Select(s => new ShingleScanResult()
+                  {
+                    TargetEntityFullPath = url,
+                    TargetEntityName = host,
+                    TargetShingle = s,
+
+                    Type = TargetType.WebPage
+                  }).ToList();
 
 
 
-                if (shingleCollection != null)
-                  this.ResultShinglesCollection.AddRange(shingleCollection);
+                  if (shingleCollection != null)
+                    this.ResultShinglesCollection.AddRange(shingleCollection);
+                }
 
               }
 

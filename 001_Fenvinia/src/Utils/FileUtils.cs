@@ -114,24 +114,30 @@ namespace Fenvinia.Utils
         private static string GetTextFromDoc(string path)
         {
             Microsoft.Office.Interop.Word.Application word = new Microsoft.Office.Interop.Word.Application();
-            Object missingType = System.Reflection.Missing.Value;
-            Object readOnly = true;
-            Object documentFormat = path;
-
-            Document doc = word.Documents.Open(documentFormat, missingType, readOnly, missingType, missingType, missingType,
-                                               missingType, missingType, missingType, missingType, missingType, missingType,
-                                               missingType, missingType, missingType, missingType);
-            StringBuilder textBuilder = new StringBuilder();
-            // Word's Paragraphs collection is 1-based, hence the i + 1 below.
-            for (int i = 0; i < doc.Paragraphs.Count; i++)
+            try
             {
-                textBuilder.AppendLine(doc.Paragraphs[i + 1].Range.Text.ToString());
+                Object missingType = System.Reflection.Missing.Value;
+                Object readOnly = true;
+                Object documentFormat = path;
+
+                Document doc = word.Documents.Open(documentFormat, missingType, readOnly, missingType, missingType, missingType,
+                                                   missingType, missingType, missingType, missingType, missingType, missingType,
+                                                   missingType, missingType, missingType, missingType);
+                StringBuilder textBuilder = new StringBuilder();
+                // Word's Paragraphs collection is 1-based, hence the i + 1 below.
+                for (int i = 0; i < doc.Paragraphs.Count; i++)
+                {
+                    textBuilder.AppendLine(doc.Paragraphs[i + 1].Range.Text.ToString());
+                }
+
+                ((_Document)doc).Close(System.Type.Missing, System.Type.Missing, System.Type.Missing);
+
+                return textBuilder.ToString();
             }
-
-            ((_Document)doc).Close(System.Type.Missing, System.Type.Missing, System.Type.Missing);
-            ((_Application)word).Quit(System.Type.Missing, System.Type.Missing, System.Type.Missing);
-
-            return textBuilder.ToString();
+            finally
+            {
+                ((_Application)word).Quit(System.Type.Missing, System.Type.Missing, System.Type.Missing);
+            }
         }
 
         /// <summary>
@@ -146,24 +152,31 @@ namespace Fenvinia.Utils
             fs.Close();
            
             Microsoft.Office.Interop.Word.Application word = new Microsoft.Office.Interop.Word.Application();
-            Microsoft.Office.Interop.Word.Documents wordDocuments =
-                word.Documents;
-            
-            Microsoft.Office.Interop.Word.Document doc = wordDocuments.Open(path, System.Type.Missing, System.Type.Missing, 
-                System.Type.Missing, System.Type.Missing, System.Type.Missing, 
-                System.Type.Missing, System.Type.Missing, System.Type.Missing, 
-                System.Type.Missing, System.Type.Missing, System.Type.Missing, 
-                System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
-            StringBuilder textBuilder = new StringBuilder();
-            for (int i = 0; i < doc.Paragraphs.Count; i++)
+            try
             {
-                textBuilder.AppendLine(doc.Paragraphs[i + 1].Range.Text.ToString());
+                Microsoft.Office.Interop.Word.Documents wordDocuments =
+                    word.Documents;
+
+                Microsoft.Office.Interop.Word.Document doc = wordDocuments.Open(path, System.Type.Missing, System.Type.Missing, 
+                    System.Type.Missing, System.Type.Missing, System.Type.Missing, 
+                    System.Type.Missing, System.Type.Missing, System.Type.Missing, 
+                    System.Type.Missing, System.Type.Missing, System.Type.Missing, 
+                    System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
+                StringBuilder textBuilder = new StringBuilder();
+                for (int i = 0; i < doc.Paragraphs.Count; i++)
+                {
+                    textBuilder.AppendLine(doc.Paragraphs[i + 1].Range.Text.ToString());
+                }
+
+                ((_Document)doc).Close(System.Type.Missing, System.Type.Missing, System.Type.Missing);
+
+                return textBuilder.ToString();
             }
-
-            ((_Document)doc).Close(System.Type.Missing, System.Type.Missing, System.Type.Missing);
-            ((_Application)word).Quit(System.Type.Missing, System.Type.Missing, System.Type.Missing);
-
-            return textBuilder.ToString();
+            finally
+            {
+                ((_Application)word).Quit(System.Type.Missing, System.Type.Missing, System.Type.Missing);
+                File.Delete(path);
+            }
         }
 
         private static string GetTextFromHtml(string path)
@@ -188,9 +201,9 @@ namespace Fenvinia.Utils
 
                     currentText =
                         Encoding.UTF8.GetString(Encoding.Convert(
-                        Encoding.Default,
                         Encoding.UTF8,
-                        Encoding.Default.GetBytes(currentText)));
+                        Encoding.UTF8,
+                        Encoding.UTF8.GetBytes(currentText)));
                     // Order matters: " \n " first becomes a paragraph break, then any remaining "
                     // \n" is dropped and joins the lines. E.g. "a \n b" gives "a\n\nb" and "a \nb"
                     // gives "ab". Reversing the calls would consume the first pattern.
@@ -220,9 +233,9 @@ namespace Fenvinia.Utils
 
                 currentText =
                     Encoding.UTF8.GetString(Encoding.Convert(
-                    Encoding.Default,
                     Encoding.UTF8,
-                    Encoding.Default.GetBytes(currentText)));
+                    Encoding.UTF8,
+                    Encoding.UTF8.GetBytes(currentText)));
                 currentText = currentText.Replace(" \n ", "\n\n").Replace(" \n", "");
                 text.Append(currentText);
             }
