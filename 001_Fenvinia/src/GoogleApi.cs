@@ -28,7 +28,7 @@ namespace Fenvinia
 
       using (var client = new HttpClient())
       {
-        response = client.GetStringAsync(string.Format(Settings.Default.GoogleApiUrl, this.query)).Result;
+        response = client.GetStringAsync(string.Format(Settings.Default.GoogleApiUrl, Uri.EscapeDataString(this.query))).Result;
       }
       try 
       {

@@ -240,7 +240,7 @@ namespace Fenvinia
             informProgress(p);
           }
           int i = document.Shingles.Where(z => z.Result != null && z.Result.Count > 0).Count();
-          document.Result.PlagiarismPercentage = (double)i / (double)document.Shingles.Count * 100;
+          document.Result.PlagiarismPercentage = document.Shingles.Count == 0 ? 0 : (double)i / (double)document.Shingles.Count * 100;
           document.IsChecked = true;
         }
       }
@@ -314,8 +314,8 @@ namespace Fenvinia
 
       int c = document.Shingles.Where(z => z.Result != null && z.Result.Count > 0).Count();
 
-      // With zero shingles this divides 0 by 0, giving NaN.
-      document.Result.PlagiarismPercentage = (double)c / (double)document.Shingles.Count * 100;
+      // With zero shingles nothing is copied, so the percentage is 0.
+      document.Result.PlagiarismPercentage = document.Shingles.Count == 0 ? 0 : (double)c / (double)document.Shingles.Count * 100;
 
       document.IsChecked = true;
     }

@@ -24,7 +24,7 @@ namespace Fenvinia.Entities
         {
             List<string> result = new List<string>();
             // The fragment text is escaped into the query string configured in BingUrl.
-            string url = String.Format(Settings.Default.BingUrl, Uri.EscapeUriString(shingle.OriginalText));
+            string url = String.Format(Settings.Default.BingUrl, Uri.EscapeDataString(shingle.OriginalText));
 
             HttpRequestParser parser = new HttpRequestParser(url);
             string content = parser.SendHTTPRequest();
@@ -83,7 +83,7 @@ namespace Fenvinia.Entities
 
                         // Cuts a redirect suffix beginning with "/RK=0" so the same page does not
                         // appear under different trailing parameters.
-                        if (parsedUrl.Contains("RK=0"))
+                        if (parsedUrl.Contains("/RK=0"))
                         {
                             parsedUrl = parsedUrl.Substring(0, parsedUrl.LastIndexOf("/RK=0"));
                         }
@@ -99,7 +99,7 @@ namespace Fenvinia.Entities
                         {
                             string targetHost = new Uri(parsedUrl).Host;
 
-                            if (criteria.RestrictedUrls.Where(z => z.ToLower().Contains(targetHost.ToLower())).ToList().Count > 0)
+                            if (criteria.RestrictedUrls.Where(z => targetHost.ToLower().Contains(z.ToLower())).ToList().Count > 0)
                             {
                                 return;
                             }

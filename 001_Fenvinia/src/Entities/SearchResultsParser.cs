@@ -18,7 +18,7 @@ namespace Fenvinia.Entities
         /// </summary>
         public static IEnumerable<string> GetTargetUrls(string urlFormat, Shingle shingle, PlagiarismSearchCriteria criteria, string itemsXPath, string linkXPath)
         {
-            string url = String.Format(urlFormat, Uri.EscapeUriString(shingle.OriginalText));
+            string url = String.Format(urlFormat, Uri.EscapeDataString(shingle.OriginalText));
 
             HtmlDocument doc = new HtmlDocument();
             doc.LoadHtml(new HttpRequestParser(url).SendHTTPRequest());
@@ -67,7 +67,7 @@ namespace Fenvinia.Entities
                     continue;
                 }
 
-                if (criteria.RestrictedUrls != null && criteria.RestrictedUrls.Any(z => z.ToLower().Contains(uri.Host.ToLower())))
+                if (criteria.RestrictedUrls != null && criteria.RestrictedUrls.Any(z => uri.Host.ToLower().Contains(z.ToLower())))
                 {
                     continue;
                 }

@@ -63,9 +63,9 @@ namespace Fenvinia.Objects
                     po.CancellationToken.ThrowIfCancellationRequested();
 
                     GetParsedResults(shingle);
-                    // p++ passes the count before incrementing, so the first finished fragment
+                    // The count before incrementing is used, so the first finished fragment
                     // reports 0%. With 20 fragments, the sixth to finish reports 5/20*100 = 25%.
-                    CurrentProgress = Convert.ToInt32(p++ / (decimal)shingles.Count * 100);
+                    CurrentProgress = Convert.ToInt32((Interlocked.Increment(ref p) - 1) / (decimal)shingles.Count * 100);
                     lock (lockobj)
                     {
                         OnUpdateProgress(this, new UpdateProgressEventArgs(CurrentProgress));
@@ -97,7 +97,7 @@ namespace Fenvinia.Objects
                 return;
             }
 
-            HttpRequestParser httpRequest = new HttpRequestParser(string.Format(Fenvinia.Properties.Settings.Default.AskUrl, shingle.OriginalText));
+            HttpRequestParser httpRequest = new HttpRequestParser(string.Format(Fenvinia.Properties.Settings.Default.AskUrl, Uri.EscapeDataString(shingle.OriginalText)));
             string html = httpRequest.SendHTTPRequest();
             HtmlAgilityPack.HtmlDocument htmlDoc = new HtmlAgilityPack.HtmlDocument();
             htmlDoc.LoadHtml(html);
@@ -134,7 +134,7 @@ namespace Fenvinia.Objects
                                 if (!url.StartsWith("http"))
                                     url = "http://" + url;
 
-                                if (url.Contains("RK=0"))
+                                if (url.Contains("/RK=0"))
                                     url = url.Substring(0, url.LastIndexOf("/RK=0"));
 
                                 string host = new Uri(url).Host;
@@ -151,15 +151,12 @@ namespace Fenvinia.Objects
                                     if (SearchEnginesHub.urlCollection.Contains(url) || SearchEnginesHub.urlCollection.Count >= criteria.TargetsLimit)
                                         return;
                                 }
-                                // The URL is reported to listeners before the restricted-host
-                                // check. A blocked host can therefore still appear in the URL
-                                // collection.
-                                OnUpdateUrlsCollection(this, new UpdateUrlsEventArgs(url));
-
                                 // check host list
                                 string urlHost = new Uri(url).Host;
-                                if (criteria.RestrictedUrls != null && criteria.RestrictedUrls.Where(z => z.ToLower().Contains(host.ToLower())).ToList().Count > 0)
+                                if (criteria.RestrictedUrls != null && criteria.RestrictedUrls.Where(z => host.ToLower().Contains(z.ToLower())).ToList().Count > 0)
                                     return;
+
+                                OnUpdateUrlsCollection(this, new UpdateUrlsEventArgs(url));
 
                                 // find duplicates
                                 Shingle snippetWebResult = StringUtils.GetFragmentsFromString(WebUtility.HtmlDecode(nodes[0].InnerText), criteria.ShingleLength).Where(z => z.Hash == shingle.Hash || z.FormattedText.Equals(shingle.FormattedText)).FirstOrDefault();

@@ -92,9 +92,8 @@ namespace Fenvinia.Objects
           po.CancellationToken.ThrowIfCancellationRequested();
           GetParsedResults(shingle);
 
-          // counter++ is not atomic across the parallel workers, so the value is only approximate;
-          // it also reports 0 for the first shingle, before incrementing.
-          this.CurrentProgress = Convert.ToInt32((decimal)counter++ / (decimal)this.shingles.Count * 100);
+          // The count before incrementing is used, so the first shingle reports 0.
+          this.CurrentProgress = Convert.ToInt32((decimal)(Interlocked.Increment(ref counter) - 1) / (decimal)this.shingles.Count * 100);
 
           lock (lockobj)
           {
@@ -125,7 +124,7 @@ namespace Fenvinia.Objects
         return;
       }
 
-      HttpRequestParser parser = new HttpRequestParser(string.Format(Settings.Default.BingUrl, Uri.EscapeUriString(shingle.OriginalText)));
+      HttpRequestParser parser = new HttpRequestParser(string.Format(Settings.Default.BingUrl, Uri.EscapeDataString(shingle.OriginalText)));
 
       string resultResponse = parser.SendHTTPRequest();
 
@@ -174,7 +173,7 @@ namespace Fenvinia.Objects
                 url = "http://" + url;
 
               // Drops everything from the last "/RK=0" onward.
-              if (url.Contains("RK=0"))
+              if (url.Contains("/RK=0"))
                 url = url.Substring(0, url.LastIndexOf("/RK=0"));
 
               string hostname = new Uri(url).Host;
@@ -194,14 +193,13 @@ namespace Fenvinia.Objects
                 }
               }
 
-              // The URL is recorded before the restricted-host test, so restricted hosts still
-              // count toward the limit.
-              OnUpdateUrlsCollection.Invoke(this, new UpdateUrlsEventArgs(url));
-
               string host = new Uri(url).Host;
 
-              if ((this.criteria.RestrictedUrls != null && this.criteria.RestrictedUrls.Where(z => z.ToLower().Contains(host.ToLower())).ToList().Count > 0))
+              if ((this.criteria.RestrictedUrls != null && this.criteria.RestrictedUrls.Where(z => host.ToLower().Contains(z.ToLower())).ToList().Count > 0))
                 return;
+
+              // Only URLs of hosts that are not restricted count toward the limit.
+              OnUpdateUrlsCollection.Invoke(this, new UpdateUrlsEventArgs(url));
 
               // Snippet shingles are built with the same length as the source, so hashes and
               // formatted text can match.

@@ -117,8 +117,8 @@ namespace Fenvinia.Services
 
             int checkedShinglesCount = sourceDocument.Shingles.Where(z => z.Result != null && z.Result.Count > 0).Count();
             // The share of source shingles with at least one match, e.g. 4 of 20 gives 20.0. With
-            // zero source shingles the result is NaN (0.0 / 0).
-            sourceDocument.Result.PlagiarismPercentage = ((double)checkedShinglesCount / sourceDocument.Shingles.Count) * 100;
+            // zero source shingles the result is 0.
+            sourceDocument.Result.PlagiarismPercentage = sourceDocument.Shingles.Count == 0 ? 0 : ((double)checkedShinglesCount / sourceDocument.Shingles.Count) * 100;
             sourceDocument.IsChecked = true;
             DocumentChecked?.Invoke(this, new CheckFinishedEventArgs(false));
         }

@@ -98,12 +98,12 @@ namespace Fenvinia.Services
                 SearchDuplicates();
                 FillShinglesResult();
             }
-            catch (AggregateException)
+            catch (AggregateException e)
             {
                 // Only AggregateException sets the error flag; an OperationCanceledException from
                 // cancellation still reaches the finally block with the flag false.
                 result = true;
-                throw new AggregateException("Error occured. Please try again");
+                throw new AggregateException("Error occured. Please try again", e.InnerExceptions);
             }
             finally
             {
@@ -298,8 +298,8 @@ namespace Fenvinia.Services
                 .Where(z => z.Result != null && z.Result.Count > 0)
                 .Count();
 
-            // With no fragments the division is 0/0 and the percentage becomes NaN.
-            document.Result.PlagiarismPercentage = (double)count / (double)document.Shingles.Count * 100;
+            // With no fragments nothing is copied, so the percentage is 0.
+            document.Result.PlagiarismPercentage = document.Shingles.Count == 0 ? 0 : (double)count / (double)document.Shingles.Count * 100;
             document.IsChecked = true;
         }
 

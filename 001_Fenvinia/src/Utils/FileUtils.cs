@@ -102,10 +102,12 @@ namespace Fenvinia.Utils
         /// </summary>
         private static string GetTextFromRtf(string path)
         {
-            RichTextBox rtBox = new RichTextBox();
-            string rtf = File.ReadAllText(path);
-            rtBox.Rtf = rtf;
-            return rtBox.Text;
+            using (RichTextBox rtBox = new RichTextBox())
+            {
+                string rtf = File.ReadAllText(path);
+                rtBox.Rtf = rtf;
+                return rtBox.Text;
+            }
         }
 
         /// <summary>
@@ -192,25 +194,30 @@ namespace Fenvinia.Utils
             if (File.Exists(fileName))
             {
                 PdfReader pdfReader = new PdfReader(fileName);
-
-                // iTextSharp numbers pages from 1 to NumberOfPages inclusive.
-                for (int page = 1; page <= pdfReader.NumberOfPages; page++)
+                try
                 {
-                    ITextExtractionStrategy strategy = new SimpleTextExtractionStrategy();
-                    string currentText = PdfTextExtractor.GetTextFromPage(pdfReader, page, strategy);
+                    // iTextSharp numbers pages from 1 to NumberOfPages inclusive.
+                    for (int page = 1; page <= pdfReader.NumberOfPages; page++)
+                    {
+                        ITextExtractionStrategy strategy = new SimpleTextExtractionStrategy();
+                        string currentText = PdfTextExtractor.GetTextFromPage(pdfReader, page, strategy);
 
-                    currentText =
-                        Encoding.UTF8.GetString(Encoding.Convert(
-                        Encoding.UTF8,
-                        Encoding.UTF8,
-                        Encoding.UTF8.GetBytes(currentText)));
-                    // Order matters: " \n " first becomes a paragraph break, then any remaining "
-                    // \n" is dropped and joins the lines. E.g. "a \n b" gives "a\n\nb" and "a \nb"
-                    // gives "ab". Reversing the calls would consume the first pattern.
-                    currentText = currentText.Replace(" \n ", "\n\n").Replace(" \n", "");
-                    text.Append(currentText);
+                        currentText =
+                            Encoding.UTF8.GetString(Encoding.Convert(
+                            Encoding.UTF8,
+                            Encoding.UTF8,
+                            Encoding.UTF8.GetBytes(currentText)));
+                        // Order matters: " \n " first becomes a paragraph break, then any remaining "
+                        // \n" is dropped and joins the lines. E.g. "a \n b" gives "a\n\nb" and "a \nb"
+                        // gives "ab". Reversing the calls would consume the first pattern.
+                        currentText = currentText.Replace(" \n ", "\n\n").Replace(" \n", "");
+                        text.Append(currentText);
+                    }
                 }
-                pdfReader.Close();
+                finally
+                {
+                    pdfReader.Close();
+                }
             }
 
             return text.ToString();

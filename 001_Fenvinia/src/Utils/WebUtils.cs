@@ -50,10 +50,12 @@ namespace Fenvinia.Utils
                 }
                 else if (url.Contains(".rtf"))
                 {
-                    var rtBox = new RichTextBox();
-                    string rtf = web.DownloadString(url);
-                    rtBox.Rtf = rtf;
-                    result = rtBox.Text;
+                    using (var rtBox = new RichTextBox())
+                    {
+                        string rtf = web.DownloadString(url);
+                        rtBox.Rtf = rtf;
+                        result = rtBox.Text;
+                    }
                 }
                 else if (url.Contains(".doc") && !url.Contains(".docx"))
                 {
