@@ -1163,8 +1163,8 @@ namespace PlagiarismFinder
                         foreach (var url in urlsWithNumbers.OrderByDescending(z=>z.Percentage))
                         {
                             string urlTemplate = "<div class='{0}'><span class='percentage'>{1}%</span><span class='plag-source-name' title='{2}'>{3}</span><a class='plag-source-link' title='{2}' target='_blank' href='{2}'></a></div>";
-                            var path1 = currentTab == FinderType.TwoTexts ? String.Format("file:///{0}", url.Href) : url.Href;
-                            var str = String.Format(urlTemplate, String.Format("res{0}", url.Number), Math.Round(url.Percentage, 0), path1, currentTab == FinderType.TwoTexts ? System.IO.Path.GetFileName(url.Href) : url.Href);
+                            var href = currentTab == FinderType.TwoTexts ? String.Format("file:///{0}", url.Href) : url.Href;
+                            var str = String.Format(urlTemplate, String.Format("res{0}", url.Number), Math.Round(url.Percentage, 0), href, currentTab == FinderType.TwoTexts ? System.IO.Path.GetFileName(url.Href) : url.Href);
                             sb.AppendLine(str);
                         }
                     }

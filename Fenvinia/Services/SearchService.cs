@@ -169,20 +169,20 @@ namespace Fenvinia.Services
                             this.knownUrls.Add(newUrl);
                         }
 
-                        int percent1 = Convert.ToInt32((decimal)this.knownUrls.Count / (decimal)criteria.TargetsLimit * 100);
+                        int targetsPercent = Convert.ToInt32((decimal)this.knownUrls.Count / (decimal)criteria.TargetsLimit * 100);
                         // count is incremented after its value is used, so this percentage lags by
                         // one fragment until the end check forces 100.
-                        int percent2 = Convert.ToInt32(((decimal)(count++) / (decimal)shinglesForSearch.Count) * 100);
+                        int shinglesPercent = Convert.ToInt32(((decimal)(count++) / (decimal)shinglesForSearch.Count) * 100);
 
                         // Progress jumps to 100 once the target limit is reached or the last
                         // sampled fragment is processed.
                         if (this.knownUrls.Count >= criteria.TargetsLimit || count >= shinglesForSearch.Count)
                         {
-                            percent2 = percent1 = 100;
+                            shinglesPercent = targetsPercent = 100;
                         }
                         // The larger of the URL-based and fragment-based progress is reported, so
                         // whichever limit is nearer dominates.
-                        this.ProgressChanged(this, new UpdateProgressEventArgs(percent1 > percent2 ? percent1 : percent2));
+                        this.ProgressChanged(this, new UpdateProgressEventArgs(targetsPercent > shinglesPercent ? targetsPercent : shinglesPercent));
 
                         if (this.knownUrls.Count >= criteria.TargetsLimit)
                         {

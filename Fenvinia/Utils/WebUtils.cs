@@ -30,7 +30,7 @@ namespace Fenvinia.Utils
         {
             var result = string.Empty;
 
-            ServicePointManager.ServerCertificateValidationCallback += AcceptAllCertifications;
+            ServicePointManager.ServerCertificateValidationCallback += AcceptValidCertificates;
 
             using (var web = new HttpHandler())
             {
@@ -93,7 +93,7 @@ namespace Fenvinia.Utils
             return web.DownloadData(url);
         }
 
-        private static bool AcceptAllCertifications(object sender, X509Certificate certification, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        private static bool AcceptValidCertificates(object sender, X509Certificate certification, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }
