@@ -202,11 +202,6 @@ namespace Fenvinia.Utils
                         ITextExtractionStrategy strategy = new SimpleTextExtractionStrategy();
                         string currentText = PdfTextExtractor.GetTextFromPage(pdfReader, page, strategy);
 
-                        currentText =
-                            Encoding.UTF8.GetString(Encoding.Convert(
-                            Encoding.UTF8,
-                            Encoding.UTF8,
-                            Encoding.UTF8.GetBytes(currentText)));
                         // Order matters: " \n " first becomes a paragraph break, then any remaining "
                         // \n" is dropped and joins the lines. E.g. "a \n b" gives "a\n\nb" and "a \nb"
                         // gives "ab". Reversing the calls would consume the first pattern.
@@ -238,11 +233,6 @@ namespace Fenvinia.Utils
                 ITextExtractionStrategy strategy = new SimpleTextExtractionStrategy();
                 string currentText = PdfTextExtractor.GetTextFromPage(pdfReader, page, strategy);
 
-                currentText =
-                    Encoding.UTF8.GetString(Encoding.Convert(
-                    Encoding.UTF8,
-                    Encoding.UTF8,
-                    Encoding.UTF8.GetBytes(currentText)));
                 currentText = currentText.Replace(" \n ", "\n\n").Replace(" \n", "");
                 text.Append(currentText);
             }
