@@ -157,7 +157,7 @@ namespace Fenvinia
     {
       int sampleCount = 0;
 
-      sampleCount = Convert.ToInt32((decimal)document.Shingles.Count / (decimal)Settings.Default.ShinglesPercentage);
+      sampleCount = Convert.ToInt32((decimal)document.Shingles.Count / Settings.Default.ShinglesPercentage);
 
       if (document.Shingles.Count < Settings.Default.ShinglesPercentage)
         sampleCount = 1;
@@ -240,7 +240,7 @@ namespace Fenvinia
             informProgress(p);
           }
           int i = document.Shingles.Where(z => z.Result != null && z.Result.Count > 0).Count();
-          document.Result.PlagiarismPercentage = document.Shingles.Count == 0 ? 0 : (double)i / (double)document.Shingles.Count * 100;
+          document.Result.PlagiarismPercentage = document.Shingles.Count == 0 ? 0 : (double)i / document.Shingles.Count * 100;
           document.IsChecked = true;
         }
       }
@@ -315,7 +315,7 @@ namespace Fenvinia
       int c = document.Shingles.Where(z => z.Result != null && z.Result.Count > 0).Count();
 
       // With zero shingles nothing is copied, so the percentage is 0.
-      document.Result.PlagiarismPercentage = document.Shingles.Count == 0 ? 0 : (double)c / (double)document.Shingles.Count * 100;
+      document.Result.PlagiarismPercentage = document.Shingles.Count == 0 ? 0 : (double)c / document.Shingles.Count * 100;
 
       document.IsChecked = true;
     }

@@ -56,7 +56,7 @@ namespace PlagiarismFinder
             // The denominator is the number of fragments with any match. A fragment matching
             // several sources counts once for each, so the shares can add up to more than 100%.
             // Example: 3 of 12 fragments gives 25%.
-            var percentageList = refsAndTheirQuantities.Select(z => new KeyValuePair<string, double>(z.Key, Math.Round(((double)z.Value / total) * 100, 2))).ToList();
+            var percentageList = refsAndTheirQuantities.Select(z => new KeyValuePair<string, double>(z.Key, Math.Round((z.Value / total) * 100, 2))).ToList();
             var chartPoints = new List<KeyValuePair<string, double>>();
 
             // The "Others" value is the plain average of all shares under 10%, not their sum. It
@@ -93,7 +93,7 @@ namespace PlagiarismFinder
             // length. For example, 30 characters are kept when the limit is 30.
             if (((string)value).Length < MaxStringLength)
             {
-                return ((string)value);
+                return value;
             }
             return ((string)value).Substring(0, MaxStringLength) + "...";
         }

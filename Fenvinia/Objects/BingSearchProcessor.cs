@@ -93,7 +93,7 @@ namespace Fenvinia.Objects
           GetParsedResults(shingle);
 
           // The count before incrementing is used, so the first shingle reports 0.
-          this.CurrentProgress = Convert.ToInt32((decimal)(Interlocked.Increment(ref counter) - 1) / (decimal)this.shingles.Count * 100);
+          this.CurrentProgress = Convert.ToInt32((decimal)(Interlocked.Increment(ref counter) - 1) / this.shingles.Count * 100);
 
           lock (lockobj)
           {

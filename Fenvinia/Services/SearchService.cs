@@ -118,7 +118,7 @@ namespace Fenvinia.Services
 
             // ShinglesPercentage acts as a divisor, not a percent: with 250 fragments and a
             // setting of 10, 25 fragments are sampled.
-            int shinglesCount = Convert.ToInt32((decimal)document.Shingles.Count / (decimal)Settings.Default.ShinglesPercentage);
+            int shinglesCount = Convert.ToInt32((decimal)document.Shingles.Count / Settings.Default.ShinglesPercentage);
             // Fewer fragments than the divisor would round the sample to zero, so at least one
             // fragment is always searched.
             if (document.Shingles.Count < Settings.Default.ShinglesPercentage)
@@ -169,10 +169,10 @@ namespace Fenvinia.Services
                             this.knownUrls.Add(newUrl);
                         }
 
-                        int targetsPercent = Convert.ToInt32((decimal)this.knownUrls.Count / (decimal)criteria.TargetsLimit * 100);
+                        int targetsPercent = Convert.ToInt32((decimal)this.knownUrls.Count / criteria.TargetsLimit * 100);
                         // count is incremented after its value is used, so this percentage lags by
                         // one fragment until the end check forces 100.
-                        int shinglesPercent = Convert.ToInt32(((decimal)(count++) / (decimal)shinglesForSearch.Count) * 100);
+                        int shinglesPercent = Convert.ToInt32(((decimal)(count++) / shinglesForSearch.Count) * 100);
 
                         // Progress jumps to 100 once the target limit is reached or the last
                         // sampled fragment is processed.
@@ -299,7 +299,7 @@ namespace Fenvinia.Services
                 .Count();
 
             // With no fragments nothing is copied, so the percentage is 0.
-            document.Result.PlagiarismPercentage = document.Shingles.Count == 0 ? 0 : (double)count / (double)document.Shingles.Count * 100;
+            document.Result.PlagiarismPercentage = document.Shingles.Count == 0 ? 0 : (double)count / document.Shingles.Count * 100;
             document.IsChecked = true;
         }
 
