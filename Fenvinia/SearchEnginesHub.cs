@@ -155,14 +155,10 @@ namespace Fenvinia
     /// </summary>
     private void Init()
     {
-      int sampleCount = 0;
-
-      sampleCount = Convert.ToInt32((decimal)document.Shingles.Count / Settings.Default.ShinglesPercentage);
+      int sampleCount = Convert.ToInt32((decimal)document.Shingles.Count / Settings.Default.ShinglesPercentage);
 
       if (document.Shingles.Count < Settings.Default.ShinglesPercentage)
         sampleCount = 1;
-
-      shinglesForSearch = new List<Shingle>();
 
       Random rnd = new Random();
 

@@ -389,7 +389,6 @@ namespace PlagiarismFinder
 
         private void MultipleDocumentsCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            var coll = sender as ObservableCollection<Document>;
             switch (this.currentTab)
             {
                 case FinderType.MultipleText:

@@ -71,12 +71,11 @@ namespace PlagiarismFinder
             // shown.
             chartPoints.AddRange(percentageList.Where(z => z.Value >= (percentageList.Count() > 5 ? 10 : 0)));
             var orderedChartPoints = chartPoints.OrderByDescending(z => z.Value);
-            var columnChartDatacontext = orderedChartPoints;
             var percentageDict = new Dictionary<string, double>();
             percentageDict.Add("Plagiarized content", document.Result.PlagiarismPercentage);
             percentageDict.Add("Unique content", (100 - document.Result.PlagiarismPercentage));
             pieChart.DataContext = percentageDict;
-            columnChart.DataContext = columnChartDatacontext;
+            columnChart.DataContext = orderedChartPoints;
         }
     }
 

@@ -50,15 +50,13 @@ namespace Fenvinia.Services
         /// </summary>
         public Task RunAsync()
         {
-            Task task = Task.Run(() =>
+            return Task.Run(() =>
             {
                 ProcessDocument();
 
                 SearchDuplicates();
 
             }, cancellationToken);
-
-            return task;
         }
 
         private void ProcessDocument()

@@ -125,7 +125,6 @@ namespace Fenvinia.Services
             {
                 shinglesCount = 1;
             }
-            shinglesForSearch = new List<Shingle>();
             Random rnd = new Random();
 
             // Ordering by random keys shuffles the fragments, so each run samples a different
@@ -221,10 +220,9 @@ namespace Fenvinia.Services
                 try
                 {
                     string host = new Uri(url).Host;
-                    string webSiteClearContent = string.Empty;
 
                     HttpRequestParser parser = new HttpRequestParser(url);
-                    webSiteClearContent = parser.GetWebPageContent();
+                    string webSiteClearContent = parser.GetWebPageContent();
 
                     // A page is kept only if it contains the sampled fragment's original text
                     // verbatim; other pages found by the search are discarded.

@@ -38,8 +38,7 @@ namespace Fenvinia.Utils
                 // Each call sends a user agent picked at random from the list.
                 web.Headers.Add("user-agent", GetRandomUA());
 
-                var proxy = GetRandomProxy();
-                web.Proxy = proxy;
+                web.Proxy = GetRandomProxy();
 
                 web.Encoding = Encoding.UTF8;
                 // The format is chosen by a substring anywhere in the URL, not only at its end.
