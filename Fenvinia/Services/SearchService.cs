@@ -91,7 +91,7 @@ namespace Fenvinia.Services
         /// </summary>
         private void DoWork()
         {
-            var result = false;
+            var isWithErrors = false;
             try
             {
                 ProcessDocument();
@@ -102,12 +102,12 @@ namespace Fenvinia.Services
             {
                 // Only AggregateException sets the error flag; an OperationCanceledException from
                 // cancellation still reaches the finally block with the flag false.
-                result = true;
+                isWithErrors = true;
                 throw new AggregateException("Error occured. Please try again", e.InnerExceptions);
             }
             finally
             {
-                this.DocumentChecked(this, new CheckFinishedEventArgs(result));
+                this.DocumentChecked(this, new CheckFinishedEventArgs(isWithErrors));
             }
         }
 

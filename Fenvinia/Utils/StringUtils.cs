@@ -25,8 +25,8 @@ namespace Fenvinia.Utils
             // space, e.g. "a\r\nb" gives "a b".
             text = text.Replace(Environment.NewLine, " ");
 
-            const string RegexOneOrMoreSpaces = @"\r\n?|\n";
-            text = Regex.Replace(text, RegexOneOrMoreSpaces, " ");
+            const string RegexLineBreak = @"\r\n?|\n";
+            text = Regex.Replace(text, RegexLineBreak, " ");
 
             return text;
         }
