@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net;
 using System.Windows;
 using MahApps.Metro.Controls;
 using PlagiarismFinder.Properties;
@@ -26,7 +27,7 @@ namespace PlagiarismFinder
             int port;
             bool useProxy = chbUseProxy.IsChecked ?? false;
             bool autosave = chbAutosaveReports.IsChecked ?? false;
-            if (!int.TryParse(tbProxyPort.Text.Trim(), out port) || port < 0 || port > 65535)
+            if (!int.TryParse(tbProxyPort.Text.Trim(), out port) || port < IPEndPoint.MinPort || port > IPEndPoint.MaxPort)
             {
                 MessageBox.Show(this, "The proxy port must be a number from 0 to 65535.", Title);
                 return;
